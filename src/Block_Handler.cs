@@ -20,18 +20,14 @@ namespace FenneTro
         public static ObjectId CreateBlockTableRecord(string name, Entity[] entities, string[] attributes)
         {
             ObjectId _brfId = ObjectId.Null;
-            // With no entities there is no database to work in, so an empty array yields
-            // ObjectId.Null.
+            // An empty array yields ObjectId.Null.
             if (entities.Length == 0) return _brfId;
 
-            // The target database is taken from the first entity, so every entity must belong to
-            // that same database.
-            Database db = entities[0].Database;
+            // The record is made in the working database; the entities are new and in no database.
+            Database db = HostApplicationServices.WorkingDatabase;
 
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                // The block table is read from the working database, not from db; both must be the
-                // same database or the name check and Add act on a different drawing.
                 BlockTable bt = tr.GetObject(HostApplicationServices.WorkingDatabase.BlockTableId, OpenMode.ForRead) as BlockTable;
 
                 if (bt.Has(name))

@@ -51,7 +51,7 @@ namespace FenneTro
                 
                 else
                 {
-                    var step = (int)(dist / subd);
+                    var step = dist / subd;
                     for(var j=1; j< subd; j++)
                     {
                         var tmp = pt3d_1.Add(dir.MultiplyBy(j * step));

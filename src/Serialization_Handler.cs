@@ -1,9 +1,12 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
+using CsvHelper;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Windows;
 
 namespace FenneTro
@@ -160,9 +163,37 @@ namespace FenneTro
             return ret;
         }
 
+        /// <summary>
+        /// Writes a header row of every name in the infos, in the order first seen, then one row
+        /// per info with its dictionary value for each name, empty where it has none.
+        /// </summary>
         public static void write_csv(this block_reference_info_collection infos, string path)
         {
+            var headers = new List<string>();
+            foreach (var info in infos.info_list)
+            {
+                foreach (var item in info.tuple_list)
+                {
+                    if (!headers.Contains(item.Item1)) headers.Add(item.Item1);
+                }
+            }
 
+            using (var fw = new StreamWriter(path))
+            using (var csv = new CsvWriter(fw, CultureInfo.InvariantCulture))
+            {
+                foreach (var header in headers) csv.WriteField(header);
+                csv.NextRecord();
+                foreach (var info in infos.info_list)
+                {
+                    var dict = info.convert_to_dictionary();
+                    foreach (var header in headers)
+                    {
+                        string value;
+                        csv.WriteField(dict.TryGetValue(header, out value) ? value : "");
+                    }
+                    csv.NextRecord();
+                }
+            }
         }
 
 

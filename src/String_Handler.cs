@@ -65,8 +65,9 @@ namespace FenneTro
         public static List<string> combine_string_list(IEnumerable<string> ls1, IEnumerable<string> ls2)
         {
             var ret = new List<string>();
-            ls1.DoEach(x => ret.Add(x));
-            ls2.DoEach(x => ret.Add(x));
+            // DoEach is lazy, so ToList enumerates it to run the adds.
+            ls1.DoEach(x => ret.Add(x)).ToList();
+            ls2.DoEach(x => ret.Add(x)).ToList();
             return ret;
         }
 
