@@ -14,7 +14,7 @@ namespace FenneTro.Tests
             ObjectId first = Insert(marker, 0, 0);
             Insert(marker, 1, 0);
             AddTo("MARKER", new BlockReference(new Point3d(), NewBlock("PUMP")));
-            Insert(Block_Handler.CreateBlockTableRecord("VALVE", new Entity[] { NewLine(0, 0, 1, 1) }, new string[0]), 2, 0);
+            Insert(NewBlock("VALVE"), 2, 0);
             Attribute_Handler.set_attribute(first, "NO", "a1 ");
 
             Assert.Equal(3, Block_Handler.Get_MS_Blk_Refs().Length);
