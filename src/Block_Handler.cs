@@ -109,6 +109,7 @@ namespace FenneTro
             finally
             {
                 tr.Commit();
+                tr.Dispose();
             }
 
 
@@ -126,7 +127,7 @@ namespace FenneTro
             Database db = brfId.Database;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                BlockReference br = tr.GetObject(brfId, OpenMode.ForRead) as BlockReference;
+                BlockReference br = tr.GetObject(brfId, OpenMode.ForWrite) as BlockReference;
                 if (br == null)
                 {
                     return;
@@ -155,9 +156,6 @@ namespace FenneTro
                                     // sits at the definition point mapped by the block transform.
                                     ar.Position = ad.Position.TransformBy(br.BlockTransform);
                                     ar.TextString = ad.TextString;
-                                    // br is only opened for read here, so this append needs the
-                                    // reference to already be writable, as in the open outer
-                                    // transaction of InsertBlockReference.
                                     br.AttributeCollection.AppendAttribute(ar);
                                     tr.AddNewlyCreatedDBObject(ar, true);
                                 }

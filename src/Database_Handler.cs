@@ -96,10 +96,11 @@ namespace FenneTro
                     SymbolTableRecord symTblRec = tr.GetObject(btrId, OpenMode.ForWrite) as SymbolTableRecord;
                     try
                     {
-                        // A failed erase is swallowed, but it is still counted in pgCount.
+                        // A failed erase is swallowed and taken off pgCount, so a record that
+                        // can't be erased ends the passes instead of repeating them.
                         symTblRec.Erase(true);
                     }
-                    catch { }                   
+                    catch { pgCount--; }                   
                 }
                 tr.Commit();
             }

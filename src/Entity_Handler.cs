@@ -80,9 +80,9 @@ namespace FenneTro
         public void HighlightBlockByName(string partialName)
         {
             string filterName = partialName.Trim().ToUpper();
-            // The name is inserted into the pattern as is, so characters such as "." or "*" inside
-            // it act as regex syntax.
-            Regex blockRegex = new Regex(".*" + filterName + ".*", RegexOptions.IgnoreCase);
+            // The name is escaped into the pattern, so characters such as "." or "(" inside it
+            // match only themselves.
+            Regex blockRegex = new Regex(".*" + Regex.Escape(filterName) + ".*", RegexOptions.IgnoreCase);
             Database db = HostApplicationServices.WorkingDatabase;
             Transaction tr = db.TransactionManager.StartTransaction();
             Editor ed = acad.DocumentManager.MdiActiveDocument.Editor;
@@ -91,7 +91,7 @@ namespace FenneTro
             try
             {
                 BlockTable block = tr.GetObject(btrId, OpenMode.ForRead) as BlockTable;
-                foreach (var id in Block_Handler.Get_MS_Blk_Refs())
+                foreach (var id in Block_Handler.Get_MS_Blk_Refs() ?? new ObjectId[0])
                 {
                     if (blockRegex.IsMatch(Block_Handler.GetBlockName(id).ToUpper()))
                     {
@@ -108,9 +108,10 @@ namespace FenneTro
             }
             finally
             {
-                // The transaction is committed in finally even when a rethrow follows, and it is
-                // never disposed.
+                // The transaction is committed in finally even when a rethrow follows, then
+                // disposed.
                 tr.Commit();
+                tr.Dispose();
             }
         }
         public void HighlightBlockByATT(string attName, string attValue)
@@ -122,7 +123,7 @@ namespace FenneTro
             List<ObjectId> ids = new List<ObjectId>();
             try
             {
-                foreach (var id in Block_Handler.Get_MS_Blk_Refs())
+                foreach (var id in Block_Handler.Get_MS_Blk_Refs() ?? new ObjectId[0])
                 {
                     
                         string targetValue = Block_Handler.GetAttribute(id, attName);
@@ -148,6 +149,7 @@ namespace FenneTro
             finally
             {
                 tr.Commit();
+                tr.Dispose();
             }
         }
         public void HighlightBlockByHandle(string handle)
@@ -182,6 +184,7 @@ namespace FenneTro
             finally
             {
                 tr.Commit();
+                tr.Dispose();
             }
         }
         public void HightlightEntity(Autodesk.AutoCAD.DatabaseServices.ObjectId[] idList)

@@ -114,29 +114,33 @@ namespace FenneTro
         {
             output_directory = null;
             // Create a new instance of the CommonOpenFileDialog class.
-            CommonOpenFileDialog folderDlg = new CommonOpenFileDialog();
-            folderDlg.IsFolderPicker = true;
-            folderDlg.Multiselect = true;
-            if (folderDlg.ShowDialog() == CommonFileDialogResult.Ok)
+            using (CommonOpenFileDialog folderDlg = new CommonOpenFileDialog())
             {
-                // FileNames holds every folder that was picked, since multiselect is on.
-                output_directory = folderDlg.FileNames;
-                return true;
+                folderDlg.IsFolderPicker = true;
+                folderDlg.Multiselect = true;
+                if (folderDlg.ShowDialog() == CommonFileDialogResult.Ok)
+                {
+                    // FileNames holds every folder that was picked, since multiselect is on.
+                    output_directory = folderDlg.FileNames;
+                    return true;
 
+                }
             }
             return false;
         }
         public static bool try_select_a_file(out string f)
         {
             // Create a new instance of the CommonOpenFileDialog class.
-            CommonOpenFileDialog folderDlg = new CommonOpenFileDialog();
-            folderDlg.IsFolderPicker = false;
-            folderDlg.Multiselect = false;
-            if (folderDlg.ShowDialog() == CommonFileDialogResult.Ok)
+            using (CommonOpenFileDialog folderDlg = new CommonOpenFileDialog())
             {
-                f = folderDlg.FileName;
-                return true;
+                folderDlg.IsFolderPicker = false;
+                folderDlg.Multiselect = false;
+                if (folderDlg.ShowDialog() == CommonFileDialogResult.Ok)
+                {
+                    f = folderDlg.FileName;
+                    return true;
 
+                }
             }
             f = null;
             return false;

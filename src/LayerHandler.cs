@@ -9,8 +9,7 @@ namespace FenneTro
         public static string get_layer(Database db, ObjectId id)
         {
             string result = null;
-            // This opens its transaction on the working database, not on the db parameter.
-            using (Transaction tx = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            using (Transaction tx = db.TransactionManager.StartTransaction())
             {
                 Entity ent = tx.GetObject(id, OpenMode.ForRead) as Entity;
                 if (ent != null)

@@ -71,7 +71,7 @@ namespace FenneTro
 
                     foreach(ObjectId atr in attcol)
                     {
-                        var attr = trans.GetObject(atr, OpenMode.ForWrite) as AttributeReference;
+                        var attr = trans.GetObject(atr, OpenMode.ForRead) as AttributeReference;
                         Serializable_Tuple<string, string> att = new Tuple<string, string>(attr.Tag, attr.TextString);
                         ret.add(att);
                     }

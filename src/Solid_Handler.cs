@@ -44,12 +44,17 @@ namespace FenneTro
 
                 var solid = new Solid3d();
                 solid.Extrude(reg, height, 0);
+                reg.Dispose();
 
                 return solid;
             }
             catch
             {
                 return null;
+            }
+            finally
+            {
+                poly.Dispose();
             }
 
             
@@ -75,6 +80,7 @@ namespace FenneTro
                 btr.AppendEntity(new_solid);
                 // Registers the new entity with the transaction so it is committed with it.
                 trans.AddNewlyCreatedDBObject(new_solid, true);
+                trans.Commit();
             }
             catch
             {
@@ -82,7 +88,8 @@ namespace FenneTro
             }
             finally
             {
-                trans.Commit();
+                // Disposing a transaction that was not committed aborts its changes.
+                trans.Dispose();
             }
             return true;
             
@@ -139,6 +146,7 @@ namespace FenneTro
 
             DBObjectCollection objRegion = new DBObjectCollection();
             objRegion = Autodesk.AutoCAD.DatabaseServices.Region.CreateFromCurves(objColl);
+            foreach (DBObject obj in objColl) obj.Dispose();
 
             // No region means the exploded curves did not form a closed loop.
             if (objRegion.Count == 0)
@@ -159,6 +167,10 @@ namespace FenneTro
             catch
             {
                 return false;
+            }
+            finally
+            {
+                foreach (DBObject obj in objRegion) obj.Dispose();
             }
         }
     }

@@ -31,8 +31,8 @@ namespace FenneTro
         public static List<string> fix_illegal_with_postfix(string[] data, string[] illegals = null)
         {
             var ret = new List<string>();
-            if (illegals == null) return data.ToList();
             if (data == null) return ret;
+            if (illegals == null) return data.ToList();
             
             foreach (var s in data)
             {

@@ -1,5 +1,6 @@
 // Replacement for WindowsAPICodePack's CommonOpenFileDialog, which is not served: the members
 // FenneTro calls, over Windows Forms' FolderBrowserDialog and OpenFileDialog.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -12,7 +13,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel = 2,
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         public bool IsFolderPicker { get; set; }
         public bool Multiselect { get; set; }
@@ -41,6 +42,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 }
             }
             return CommonFileDialogResult.Ok;
+        }
+
+        /// <summary>
+        /// The Windows Forms dialogs are released as each ShowDialog ends: nothing is left to free.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -157,32 +157,59 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class TransactionManager
     {
+        private readonly Database database;
+
+        internal TransactionManager(Database database)
+        {
+            this.database = database;
+        }
+
         public Transaction StartTransaction()
         {
-            return new Transaction();
+            return new Transaction(database);
         }
     }
 
     /// <summary>
-    /// Open modes are not enforced, and every change is kept at once: there is no undo.
+    /// Every change is kept at once: there is no undo. Of AutoCAD's rules on opening it keeps three:
+    /// an object of another database is refused, an entity on a locked layer is not opened for
+    /// write, and an object opened for read stays read-only (which only appending an attribute
+    /// checks) until upgraded; what this transaction opened or made closes when it ends.
     /// </summary>
     public class Transaction : IDisposable
     {
+        private readonly Database database;
+        private readonly List<DBObject> opened = new List<DBObject>();
+
+        internal Transaction(Database database)
+        {
+            this.database = database;
+        }
+
         public DBObject GetObject(ObjectId id, OpenMode mode)
         {
-            return id.Open();
+            if (id.Database != null && id.Database != database) throw new AcadException("eWrongDatabase");
+            var obj = id.Open();
+            if (mode == OpenMode.ForWrite && obj is Entity && database.IsLocked(((Entity)obj).Layer)) throw new AcadException("eOnLockedLayer");
+            if (!obj.IsWriteEnabled) opened.Add(obj);
+            if (mode == OpenMode.ForWrite) obj.IsWriteEnabled = true;
+            return obj;
         }
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add)
         {
+            opened.Add(obj);
         }
 
         public void Commit()
         {
+            Dispose();
         }
 
         public void Dispose()
         {
+            foreach (var obj in opened) obj.IsWriteEnabled = false;
+            opened.Clear();
         }
     }
 
@@ -193,10 +220,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Database(bool buildDefaultDrawing, bool noDocument)
         {
+            TransactionManager = new TransactionManager(this);
             if (buildDefaultDrawing) BuildBlankDrawing();
         }
 
-        public TransactionManager TransactionManager { get; } = new TransactionManager();
+        public TransactionManager TransactionManager { get; }
         public UnitsValue Insunits { get; set; }
         public ObjectId BlockTableId { get; private set; }
         public ObjectId LayerTableId { get; private set; }
@@ -220,6 +248,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             LinetypeTableId = Add(new LinetypeTable(), null);
             TextStyleTableId = Add(new TextStyleTable(), null);
             UcsTableId = Add(new UcsTable(), null);
+        }
+
+        internal bool IsLocked(string layer)
+        {
+            var layers = (LayerTable)LayerTableId.Open();
+            return layers.Has(layer) && ((LayerTableRecord)layers[layer].Open()).IsLocked;
         }
 
         internal ObjectId Add(DBObject obj, DBObject owner)
@@ -306,6 +340,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId ObjectId => Database == null ? ObjectId.Null : new ObjectId(this);
         public Handle Handle { get; internal set; }
         internal bool IsErased { get; private set; }
+        public bool IsWriteEnabled { get; internal set; } = true;
 
         public void Erase()
         {
@@ -319,10 +354,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void UpgradeOpen()
         {
+            IsWriteEnabled = true;
         }
 
         public void DowngradeOpen()
         {
+            IsWriteEnabled = false;
         }
 
         /// <summary>
@@ -335,6 +372,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             copy.Owner = null;
             copy.Handle = new Handle();
             copy.IsErased = false;
+            copy.IsWriteEnabled = true;
             return copy;
         }
 

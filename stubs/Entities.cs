@@ -72,6 +72,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId AppendAttribute(AttributeReference attribute)
         {
+            if (!owner.IsWriteEnabled) throw new AcadException("eNotOpenForWrite");
             var id = owner.Own(attribute);
             attributes.Add(attribute);
             return id;

@@ -54,6 +54,10 @@ namespace FenneTro.Tests
             var att = Open<AttributeReference>(br.AttributeCollection.Cast<ObjectId>().Single());
             Assert.Equal(new Point3d(10, 0, 0), att.Position);
             Assert.Equal(2, Block_Handler.Get_MS_Blk_Refs().Length);
+
+            ObjectId bare = AddToModelSpace(new BlockReference(new Point3d(), block));
+            Block_Handler.SyncAttributeReferences(bare);
+            Assert.Equal("", Block_Handler.GetAttribute(bare, "NO"));
         }
 
         [Fact]

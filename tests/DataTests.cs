@@ -28,6 +28,8 @@ namespace FenneTro.Tests
             Assert.Equal("MARKER", props["BlockName"]);
             Assert.Equal("\"1,2,0\"", props["BlockLocation"]);
             Assert.Null(Serialization_Handler.scan_block_attributes(db, line));
+            ((LayerTableRecord)Open<LayerTable>(db.LayerTableId)["TELROLOR_BLK_ATT_NO"].GetObject(OpenMode.ForWrite)).IsLocked = true;
+            Assert.Equal("7", Serialization_Handler.scan_block_attributes(db, brf).convert_to_dictionary()["NO"]);
 
             string path = TempFile("blocks.csv");
             Serialization_Handler.scan_database_for_block_info(db).write_csv(path);

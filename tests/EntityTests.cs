@@ -10,6 +10,9 @@ namespace FenneTro.Tests
         [Fact]
         public void Block_references_are_found_and_selected_by_name_attribute_and_handle()
         {
+            var handler = new Entity_Handler();
+            Assert.Equal("0 Entity Selected.", Typing("", () => handler.HighlightBlockByName("ark")));
+            Assert.Equal("0 Entity Selected.", Typing("", () => handler.HighlightBlockByATT("NO", "A1")));
             ObjectId marker = NewBlock("MARKER", "NO");
             ObjectId first = Insert(marker, 0, 0);
             Insert(marker, 1, 0);
@@ -18,7 +21,6 @@ namespace FenneTro.Tests
             Attribute_Handler.set_attribute(first, "NO", "a1 ");
 
             Assert.Equal(3, Block_Handler.Get_MS_Blk_Refs().Length);
-            var handler = new Entity_Handler();
             Assert.Equal("2 Entity Selected.", Typing("", () => handler.HighlightBlockByName(" ark")));
             Assert.Equal("1 Entity Selected.", Typing("", () => handler.HighlightBlockByATT("NO", " A1")));
             string handle = Open<Entity>(first).Handle.ToString();

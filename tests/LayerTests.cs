@@ -23,6 +23,9 @@ namespace FenneTro.Tests
             Assert.Equal("PIPES", LayerHandler.get_layer(db, "PIPES"));
             Assert.True(LayerHandler.set_layer(line, "PIPES"));
             Assert.Equal("PIPES", LayerHandler.get_layer(db, line));
+            var side = new Database(true, true);
+            var sideSpace = (BlockTableRecord)((BlockTable)side.BlockTableId.GetObject(OpenMode.ForRead))[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForWrite);
+            Assert.Equal("SIDE", LayerHandler.get_layer(side, sideSpace.AppendEntity(new Line { Layer = "SIDE" })));
             Assert.True(LayerHandler.set_layer(text, "PUMPS"));
             Assert.Equal("PUMPS", text.Layer);
 
