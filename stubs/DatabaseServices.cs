@@ -340,7 +340,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId ObjectId => Database == null ? ObjectId.Null : new ObjectId(this);
         public Handle Handle { get; internal set; }
         internal bool IsErased { get; private set; }
-        public bool IsWriteEnabled { get; internal set; } = true;
+        internal bool IsWriteEnabled { get; set; } = true;
 
         public void Erase()
         {
