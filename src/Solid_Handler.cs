@@ -15,9 +15,9 @@ namespace FenneTro
         /// and extrudes the region by height with no taper. Fewer than three vertices, or any
         /// failure, gives null.
         /// </summary>
-        public static Solid3d CreateSolidFromPoints(double height, List<Tuple<Point2d,double>> points_and_budges)
+        public static Solid3d CreateSolidFromPoints(double height, List<Tuple<Point2d,double>> points_and_bulges)
         {
-            if(points_and_budges.Count < 3)
+            if(points_and_bulges.Count < 3)
             {
                 return null;
             }
@@ -25,11 +25,11 @@ namespace FenneTro
             var poly = new Polyline();
             try
             {
-                for(int i=0; i< points_and_budges.Count; i++)
+                for(int i=0; i< points_and_bulges.Count; i++)
                 {
                     poly.AddVertexAt(i,
-                    points_and_budges[i].Item1,
-                    points_and_budges[i].Item2,
+                    points_and_bulges[i].Item1,
+                    points_and_bulges[i].Item2,
                     0,
                     0);
                 }
@@ -70,8 +70,7 @@ namespace FenneTro
 
             try
             {
-                var workingdb = WorkingDatabase;
-                var bt = trans.GetObject(workingdb.BlockTableId, OpenMode.ForRead) as BlockTable;
+                var bt = trans.GetObject(WorkingDatabase.BlockTableId, OpenMode.ForRead) as BlockTable;
                 var btr = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
                 var new_solid = solid.Clone() as Solid3d;
                 new_solid.TransformBy(transMatrix);
@@ -121,7 +120,7 @@ namespace FenneTro
                 return solid;
 
             }
-            catch (System.Exception ex)
+            catch
             {
                 return null;
             }
@@ -132,7 +131,7 @@ namespace FenneTro
         /// The polyline must be closed. It is exploded into separate curves, and the first region
         /// built from them is extruded.
         /// </summary>
-        public static bool TryCreateExtrude(Polyline pPoly, double height, double tapeAngle, out Solid3d solid)
+        public static bool TryCreateExtrude(Polyline pPoly, double height, double taperAngle, out Solid3d solid)
         {
             solid = null;
             if (pPoly == null)
@@ -144,24 +143,23 @@ namespace FenneTro
             DBObjectCollection objColl = new DBObjectCollection();
             pPoly.Explode(objColl);
 
-            DBObjectCollection objRegion = new DBObjectCollection();
-            objRegion = Autodesk.AutoCAD.DatabaseServices.Region.CreateFromCurves(objColl);
+            DBObjectCollection objRegions = Autodesk.AutoCAD.DatabaseServices.Region.CreateFromCurves(objColl);
             foreach (DBObject obj in objColl) obj.Dispose();
 
             // No region means the exploded curves did not form a closed loop.
-            if (objRegion.Count == 0)
+            if (objRegions.Count == 0)
             {
                 return false;
             }
 
-            var objRegions = (Region)objRegion[0];
+            var objRegion = (Region)objRegions[0];
             solid = new Solid3d();
             // Keeps creation history on the solid.
             solid.RecordHistory = true;
 
             try
             {
-                solid.Extrude(objRegions, height, tapeAngle);
+                solid.Extrude(objRegion, height, taperAngle);
                 return true;
             }
             catch
@@ -170,7 +168,7 @@ namespace FenneTro
             }
             finally
             {
-                foreach (DBObject obj in objRegion) obj.Dispose();
+                foreach (DBObject obj in objRegions) obj.Dispose();
             }
         }
     }
