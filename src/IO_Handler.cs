@@ -63,9 +63,8 @@ namespace FenneTro
                     {
                         fi.Directory.Create();
                     }
-                    catch (System.Exception ex)
+                    catch
                     {
-                        string const_msg = ex.Message;
                         return false;
                     }
                     
@@ -78,9 +77,8 @@ namespace FenneTro
                     File.Create(path).Dispose();
                     return true;
                 }
-                catch (System.Exception ex)
+                catch
                 {
-                    string const_msg = ex.Message;
                     return false;
                 }
             }
@@ -95,15 +93,13 @@ namespace FenneTro
                 // Specify the directory you want to manipulate.
                 DirectoryInfo di = new DirectoryInfo(path);
                 // Only top-level files are deleted; subfolders and their contents stay.
-                FileInfo[] FI = di.GetFiles();
-                foreach (FileInfo fi in FI)
+                foreach (FileInfo fi in di.GetFiles())
                 {
                     fi.Delete();
                 }
             }
-            catch (System.Exception ex)
+            catch
             {
-                string const_msg = ex.Message;
                 return false;
             }
             return true;
@@ -131,13 +127,13 @@ namespace FenneTro
         public static bool try_select_a_file(out string f)
         {
             // Create a new instance of the CommonOpenFileDialog class.
-            using (CommonOpenFileDialog folderDlg = new CommonOpenFileDialog())
+            using (CommonOpenFileDialog fileDlg = new CommonOpenFileDialog())
             {
-                folderDlg.IsFolderPicker = false;
-                folderDlg.Multiselect = false;
-                if (folderDlg.ShowDialog() == CommonFileDialogResult.Ok)
+                fileDlg.IsFolderPicker = false;
+                fileDlg.Multiselect = false;
+                if (fileDlg.ShowDialog() == CommonFileDialogResult.Ok)
                 {
-                    f = folderDlg.FileName;
+                    f = fileDlg.FileName;
                     return true;
 
                 }
