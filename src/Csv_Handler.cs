@@ -27,13 +27,11 @@ namespace FenneTro
                     // then takes as the header names.
                     csv.Read();
                     csv.ReadHeader();
-                    string[] headerName = csv.HeaderRecord;
-                    return headerName;
+                    return csv.HeaderRecord;
                 }
             }
-            catch (Exception msg)
+            catch (Exception)
             {
-                var message = msg.Message;
                 return null;
             }
         }
@@ -45,9 +43,6 @@ namespace FenneTro
             // A null header means the file is missing or unreadable, and the caller gets an empty
             // list rather than an exception.
             if (header_array == null) return result;
-            List<string> headers = new List<string>(header_array);
-
-            if (headers == null) return result;
                 using (var fr = new StreamReader(path))
                 using (var csv = new CsvReader(fr, CultureInfo.InvariantCulture, false))
             {
