@@ -19,9 +19,9 @@ namespace FenneTro
         /// </summary>
         public static ObjectId CreateBlockTableRecord(string name, Entity[] entities, string[] attributes)
         {
-            ObjectId _brfId = ObjectId.Null;
+            ObjectId _btrId = ObjectId.Null;
             // An empty array yields ObjectId.Null.
-            if (entities.Length == 0) return _brfId;
+            if (entities.Length == 0) return _btrId;
 
             // The record is made in the working database; the entities are new and in no database.
             Database db = HostApplicationServices.WorkingDatabase;
@@ -42,7 +42,7 @@ namespace FenneTro
                 // The table is opened for read first so the lookup above needs no write lock; it
                 // is upgraded only when a new record is really added.
                 bt.UpgradeOpen();
-                _brfId = bt.Add(_btr);
+                _btrId = bt.Add(_btr);
 
                 // The record must be registered with the transaction before entities are appended,
                 // so they are owned by a database-resident record.
@@ -68,7 +68,7 @@ namespace FenneTro
                 tr.Commit();
             }
 
-            return _brfId;
+            return _btrId;
         }
         #endregion
 
@@ -183,7 +183,6 @@ namespace FenneTro
         {
 
             Database db = id.Database;
-            Dictionary<string, string> _dict = new Dictionary<string, string>();
             // Only references (DXF name INSERT) carry attribute collections; other ids are left
             // alone.
             if (id.ObjectClass.DxfName != "INSERT")
@@ -374,12 +373,11 @@ namespace FenneTro
                 {
                     foreach (ObjectId attdefid in blkdef)
                     {
-                        AttributeDefinition tmpattdef = tr.GetObject(attdefid, OpenMode.ForRead) as AttributeDefinition;
-                        if (tmpattdef == null)
+                        AttributeDefinition attdef = tr.GetObject(attdefid, OpenMode.ForRead) as AttributeDefinition;
+                        if (attdef == null)
                         {
                             continue;
                         }
-                        AttributeDefinition attdef = tmpattdef;
                         if (attdef.Constant)
                         {
                             continue;
@@ -479,12 +477,11 @@ namespace FenneTro
 
                     foreach (ObjectId objectId in blk)
                     {
-                        AttributeDefinition refAttr = tr.GetObject(objectId, OpenMode.ForRead) as AttributeDefinition;
-                        if (refAttr == null)
+                        AttributeDefinition attdef = tr.GetObject(objectId, OpenMode.ForRead) as AttributeDefinition;
+                        if (attdef == null)
                         {
                             continue;
                         }
-                        AttributeDefinition attdef = refAttr;
                         if (attdef.Tag.ToUpper().Trim() == tagName.ToUpper().Trim())
                             throw new ArgumentNullException("tag is existed in block rec");
 
@@ -550,12 +547,11 @@ namespace FenneTro
 
                     foreach (ObjectId objectId in blk)
                     {
-                        AttributeDefinition refAttr = tr.GetObject(objectId, OpenMode.ForRead) as AttributeDefinition;
-                        if (refAttr == null)
+                        AttributeDefinition attdef = tr.GetObject(objectId, OpenMode.ForRead) as AttributeDefinition;
+                        if (attdef == null)
                         {
                             continue;
                         }
-                        AttributeDefinition attdef = refAttr;
                         // Same case- and space-insensitive match as when adding, so every
                         // definition with an equal tag is erased.
                         if (attdef.Tag.ToUpper().Trim() == tagName.ToUpper().Trim())
@@ -582,7 +578,7 @@ namespace FenneTro
         }
         #endregion
 
-        #region Get Transsormation Matrix
+        #region Get Transformation Matrix
         /// <summary>
         /// Yields identity when the id is not a block reference.
         /// </summary>
@@ -688,18 +684,17 @@ namespace FenneTro
             foreach (var pt in pts)
             {
                 Point3d p = pt.Item1;
-                Vector3d v2 = pt.Item2;
+                Vector3d xAxis = pt.Item2;
                 // The Z axis is fixed, so every insert lies flat with its X axis along the given
                 // direction and Y from Z cross X.
-                Vector3d v1 = new Vector3d(0, 0, 1);
+                Vector3d zAxis = new Vector3d(0, 0, 1);
 
 
 
 
                 //make matrix
-                var from = v2;
-                var to = v1.CrossProduct(from);
-                Matrix3d mat = Matrix_Handler.BuildMatrix(from, to, v1, p);
+                var yAxis = zAxis.CrossProduct(xAxis);
+                Matrix3d mat = Matrix_Handler.BuildMatrix(xAxis, yAxis, zAxis, p);
 
 
                 // Inserts into the working database; a missing file yields ObjectId.Null in the
@@ -716,16 +711,15 @@ namespace FenneTro
             foreach (var pt in pts)
             {
                 Point3d p = pt.Item1;
-                Vector3d v2 = pt.Item2;
-                Vector3d v1 = new Vector3d(0, 0, 1);
+                Vector3d xAxis = pt.Item2;
+                Vector3d zAxis = new Vector3d(0, 0, 1);
 
 
 
 
                 //make matrix
-                var from = v2;
-                var to = v1.CrossProduct(from);
-                Matrix3d mat = Matrix_Handler.BuildMatrix(from, to, v1, p);
+                var yAxis = zAxis.CrossProduct(xAxis);
+                Matrix3d mat = Matrix_Handler.BuildMatrix(xAxis, yAxis, zAxis, p);
 
 
                 ObjectId _id = InsertBlockReference(id, mat);
@@ -759,7 +753,7 @@ namespace FenneTro
                         else
                         {
                             extSource.ReadDwgFile(file.FullName, System.IO.FileShare.Read, true, null);
-                            destDbbtr = destDb.Insert(Path.GetFileNameWithoutExtension(file.FullName), extSource, true);
+                            destDbbtr = destDb.Insert(blkname, extSource, true);
                         }
 
 
@@ -843,7 +837,6 @@ namespace FenneTro
                 BlockReference br = tr.GetObject(id, OpenMode.ForRead) as BlockReference;
                 if (br != null)
                 {
-                    BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                     BlockTableRecord btr = tr.GetObject(br.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
                     units = btr.Units;
                     tr.Commit();
@@ -915,7 +908,6 @@ namespace FenneTro
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 BlockReference br = tr.GetObject(id, OpenMode.ForRead) as BlockReference;
-                BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                 BlockTableRecord btr = tr.GetObject(br.BlockTableRecord, OpenMode.ForWrite) as BlockTableRecord;
                 btr.Units = unit;
                 tr.Commit();
