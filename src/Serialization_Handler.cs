@@ -69,9 +69,9 @@ namespace FenneTro
                 {
                     var attcol = bref.AttributeCollection;
 
-                    foreach(ObjectId atr in attcol)
+                    foreach(ObjectId attId in attcol)
                     {
-                        var attr = trans.GetObject(atr, OpenMode.ForRead) as AttributeReference;
+                        var attr = trans.GetObject(attId, OpenMode.ForRead) as AttributeReference;
                         Serializable_Tuple<string, string> att = new Tuple<string, string>(attr.Tag, attr.TextString);
                         ret.add(att);
                     }
@@ -117,33 +117,32 @@ namespace FenneTro
         /// </summary>
         public static block_reference_info_collection scan_database_for_block_info(Database db)
         {
-            var cls = new block_reference_info_collection();
+            var infos = new block_reference_info_collection();
 
             using (var trans = db.TransactionManager.StartTransaction())
             {
                 var btab = trans.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                 var modelspace = trans.GetObject(btab[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
 
-                foreach (var obj in modelspace)
+                foreach (var id in modelspace)
                 {
-                    if (obj.ObjectClass.DxfName != "INSERT") continue;
+                    if (id.ObjectClass.DxfName != "INSERT") continue;
                     // The id is already known to be an INSERT, so neither scan returns null here.
                     // Each scan opens its own transaction nested in this one.
-                    var atts =scan_block_attributes(db, obj);
-                    var dyns = scan_block_dynamic_properties(db, obj);
+                    var atts =scan_block_attributes(db, id);
+                    var dyns = scan_block_dynamic_properties(db, id);
                     atts.bring_in(dyns);
 
-                    Serializable_Tuple<string, string> att = new Tuple<string, string>("Name", Block_Handler.GetBlockName(obj));
-                    Serializable_Tuple<string, string> att1 = new Tuple<string, string>("Location", Block_Handler.GetBlockPositionQuotedString(obj));
+                    Serializable_Tuple<string, string> att = new Tuple<string, string>("Name", Block_Handler.GetBlockName(id));
                     atts.tuple_list.Add(att);
 
 
-                    cls.add(atts);
+                    infos.add(atts);
                 }
                 trans.Commit();
             }
 
-            return cls;
+            return infos;
         }
 
         /// <summary>
