@@ -86,11 +86,9 @@ namespace FenneTro
             Database db = HostApplicationServices.WorkingDatabase;
             Transaction tr = db.TransactionManager.StartTransaction();
             Editor ed = acad.DocumentManager.MdiActiveDocument.Editor;
-            ObjectId btrId = db.BlockTableId;
             List<ObjectId> ids = new List<ObjectId>();
             try
             {
-                BlockTable block = tr.GetObject(btrId, OpenMode.ForRead) as BlockTable;
                 foreach (var id in Block_Handler.Get_MS_Blk_Refs() ?? new ObjectId[0])
                 {
                     if (blockRegex.IsMatch(Block_Handler.GetBlockName(id).ToUpper()))
@@ -119,7 +117,6 @@ namespace FenneTro
             Database db = HostApplicationServices.WorkingDatabase;
             Transaction tr = db.TransactionManager.StartTransaction();
             Editor ed = acad.DocumentManager.MdiActiveDocument.Editor;
-            ObjectId btrId = db.BlockTableId;
             List<ObjectId> ids = new List<ObjectId>();
             try
             {
