@@ -43,9 +43,8 @@ namespace FenneTro
                 }
                 else
                 {
-                    var s2 = s;
                     int i = 0;
-                    s2 = string.Format("{0}_{1}", s, i);
+                    var s2 = string.Format("{0}_{1}", s, i);
                     while (illegals.Contains(s2) || ret.Contains(s2))
                     {
                         s2 = string.Format("{0}_{1}", s, ++i);

@@ -33,11 +33,9 @@ namespace FenneTro
                 throw new ArgumentNullException("File not exists");
             }
 
-            string s = XmlFile.FullName;
-
             try
             {
-                using (StreamReader rd = new StreamReader(s))
+                using (StreamReader rd = new StreamReader(XmlFile.FullName))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
                     returnObject = (T)serializer.Deserialize(rd);
@@ -51,7 +49,7 @@ namespace FenneTro
             return returnObject;
         }
 
-        //This function for helping user deliver generic Serializetion needs
+        //This function for helping user deliver generic Serialization needs
         public static void SerializeToFile<T>(this T toSerialize, System.IO.FileInfo file)
         {
             var xmlSerializer = new XmlSerializer(toSerialize.GetType());
