@@ -78,9 +78,7 @@ namespace FenneTro
             using (Transaction tx = db.TransactionManager.StartTransaction())
             {
                 // Access the Layer table...
-                ObjectId ltId = db.LayerTableId;
-
-                LayerTable lt = tx.GetObject(ltId, OpenMode.ForRead) as LayerTable;
+                LayerTable lt = tx.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
 
                 if (!lt.Has(layername))
                 {
@@ -109,9 +107,7 @@ namespace FenneTro
             using (Transaction tx = db.TransactionManager.StartTransaction())
             {
                 // Access the Layer table...
-                ObjectId ltId = db.LayerTableId;
-
-                LayerTable lt = tx.GetObject(ltId, OpenMode.ForRead) as LayerTable;
+                LayerTable lt = tx.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
 
                 foreach (ObjectId item in lt)
                 {
@@ -134,9 +130,7 @@ namespace FenneTro
             using (Transaction tx = db.TransactionManager.StartTransaction())
             {
                 // Access the Layer table...
-                ObjectId ltId = db.LayerTableId;
-
-                LayerTable lt = tx.GetObject(ltId, OpenMode.ForRead) as LayerTable;
+                LayerTable lt = tx.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
 
                 foreach (ObjectId item in lt)
                 {
